@@ -150,9 +150,9 @@ namespace AiAssistantLite
         internal async Task<BackendAccessToken> AcquireTokenAsync(
             BackendPublicAuthenticationConfig configuration,
             string scope,
-            bool interactive,
-            IAccount preferredAccount,
-            CancellationToken cancellationToken)
+            bool allowInteractive,
+            IAccount account = null,
+            CancellationToken cancellationToken = default)
         {
             if (configuration == null)
             {
@@ -170,7 +170,6 @@ namespace AiAssistantLite
             IPublicClientApplication client = await GetApplicationAsync(configuration).ConfigureAwait(false);
             // A caller-supplied account wins; otherwise the first cached account is tried, so with
             // several signed-in accounts the choice follows cache order.
-            IAccount account = preferredAccount;
             if (account == null)
             {
                 IEnumerable<IAccount> accounts = await client.GetAccountsAsync().ConfigureAwait(false);
@@ -194,13 +193,13 @@ namespace AiAssistantLite
                 {
                     // Non-interactive callers get null instead of a prompt, both when the silent
                     // attempt needs UI and when no account is cached.
-                    if (!interactive)
+                    if (!allowInteractive)
                     {
                         return null;
                     }
                 }
             }
-            else if (!interactive)
+            else if (!allowInteractive)
             {
                 return null;
             }

@@ -72,7 +72,7 @@ namespace AiAssistantLite.Shared
                 return false;
             }
 
-            if (!IsSha256(sha256))
+            if (!IsValidSha256(sha256))
             {
                 error = "Sha256 must be 64 hexadecimal characters.";
                 return false;
@@ -141,10 +141,11 @@ namespace AiAssistantLite.Shared
         }
 
         /// <summary>
-        /// Accepts upper, lower or mixed-case hex. It is only reached after the null or whitespace
-        /// check, so value is not null here.
+        /// Accepts upper, lower or mixed-case hex. It is reached after the null or whitespace check
+        /// in TryValidate, and from the updater's ChecksumVerifier with a manifest value that
+        /// TryValidate has already passed, so value is not null here.
         /// </summary>
-        private static bool IsSha256(string value)
+        internal static bool IsValidSha256(string value)
         {
             if (value.Length != 64)
             {

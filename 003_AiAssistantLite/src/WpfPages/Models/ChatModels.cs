@@ -14,6 +14,25 @@ namespace AiAssistantLite.WpfPages.Models
     }
 
     /// <summary>
+    /// The chat completions reply that ResponsesApiAdapter fills from a Responses API reply.
+    /// </summary>
+    public class OpenAIResponse
+    {
+        public string id { get; set; }
+        public string @object { get; set; }
+        public int created { get; set; }
+        public List<Choice> choices { get; set; }
+        public Usage usage { get; set; }
+    }
+
+    public class Choice
+    {
+        public int index { get; set; }
+        public Message message { get; set; }
+        public string finish_reason { get; set; }
+    }
+
+    /// <summary>
     /// The counts are nullable so that a response without them gives null instead of zero.
     /// </summary>
     public class Usage
