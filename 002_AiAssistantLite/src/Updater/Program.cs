@@ -61,7 +61,7 @@ namespace AiAssistantLite.Updater
                     // The process id keeps parallel launches apart, e.g. id 4321 gives
                     // "AiAssistantLite.Updater.4321.tmp.exe".
                     string tempExe = Path.Combine(Path.GetTempPath(), "AiAssistantLite.Updater." + Process.GetCurrentProcess().Id + ".tmp.exe");
-                    string currentExe = Process.GetCurrentProcess().MainModule.FileName;
+                    string currentExe = typeof(Program).Assembly.Location;
                     Log(logPath, "Copying updater to temp.");
                     File.Copy(currentExe, tempExe, true);
                     // The .exe.config file is looked up next to the running executable, so the

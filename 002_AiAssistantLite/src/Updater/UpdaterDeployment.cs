@@ -33,7 +33,7 @@ namespace AiAssistantLite.Updater
         {
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             // Returned with a trailing directory separator.
-            return Path.Combine(localAppData, "Programs", "Brightfield Labs", "Ai Assistant Lite") + Path.DirectorySeparatorChar;
+            return Path.Combine(localAppData, "Programs", "ValraTia", "Ai Assistant Lite") + Path.DirectorySeparatorChar;
         }
     }
 
