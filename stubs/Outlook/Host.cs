@@ -36,6 +36,27 @@ namespace Microsoft.Office
             Application.EnableVisualStyles();
             Interop.Outlook.Application outlook = new Interop.Outlook.Application();
             Form mainWindow = new Form { Text = "Outlook", Width = 640, Height = 420 };
+            ListBox mails = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Subject" };
+            foreach (string mailFile in args)
+            {
+                mails.Items.Add(Interop.Outlook.MailItem.Load(mailFile));
+            }
+
+            // The selected mail is the active explorer's selection.
+            mails.SelectedIndexChanged += delegate
+            {
+                outlook.ActiveExplorer().Selection.Items.Clear();
+                if (mails.SelectedItem != null)
+                {
+                    outlook.ActiveExplorer().Selection.Items.Add((Interop.Outlook.MailItem)mails.SelectedItem);
+                }
+            };
+            mainWindow.Controls.Add(mails);
+            if (mails.Items.Count > 0)
+            {
+                mails.SelectedIndex = 0;
+            }
+
             OutlookAddInBase addIn = (OutlookAddInBase)Activator.CreateInstance(
                 Assembly.LoadFrom(addInPath).GetType(AddInTypeName, true),
                 true);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Win32;
 using WpfPages::AiAssistantLite.WpfPages.Presentation;
 using WpfPages::AiAssistantLite.WpfPages.Settings;
 using Xunit;
@@ -26,6 +27,33 @@ namespace AiAssistantLite.Tests
             Assert.Equal("Standard", preferences.LoadSummaryMode());
             Assert.Equal("Dark", store.Values["ThemeMode"]);
             Assert.Equal("Dark", preferences.LoadThemeMode());
+        }
+
+        [Fact]
+        public void ThemeIsKeptWhereTheTaskPaneReadsItBeforeThePanelLoads()
+        {
+            const string paneKey = @"Software\ValraTia\AiAssistantLite";
+            object previous = Registry.CurrentUser.OpenSubKey(paneKey)?.GetValue("ThemeMode");
+            try
+            {
+                new PanelPreferences(new RegistryPanelPreferenceStore()).SaveThemeMode("dark");
+
+                Assert.Equal("Dark", Registry.CurrentUser.OpenSubKey(paneKey).GetValue("ThemeMode"));
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(paneKey))
+                {
+                    if (previous == null)
+                    {
+                        key.DeleteValue("ThemeMode", false);
+                    }
+                    else
+                    {
+                        key.SetValue("ThemeMode", previous);
+                    }
+                }
+            }
         }
 
         [Theory]

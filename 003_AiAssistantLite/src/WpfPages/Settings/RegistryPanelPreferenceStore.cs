@@ -8,7 +8,7 @@ namespace AiAssistantLite.WpfPages.Settings;
 /// </summary>
 internal sealed class RegistryPanelPreferenceStore : IPanelPreferenceStore
 {
-    private const string RegistryPath = "Software\\Smart Solution\\AiAssistantLite";
+    private const string RegistryPath = "Software\\ValraTia\\AiAssistantLite";
 
     public string Read(string name)
     {
