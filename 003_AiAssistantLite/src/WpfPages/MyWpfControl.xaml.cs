@@ -225,43 +225,41 @@ public partial class MyWpfControl : UserControl, IDisposable
         generation?.Cancel();
     }
 
-    private async void SummarizeButton_Click(object sender, RoutedEventArgs e)
+    private void SummarizeButton_Click(object sender, RoutedEventArgs e)
     {
-        string body = GetSelectedMail()?.Body;
-        if (body == null)
-        {
-            return;
-        }
-
-        BackendAiTextResponse response = await RunAiAsync(
+        RunOnSelectedMail(
             SummarizeButton,
             SummaryPreview,
-            (onDelta, token) => backendClient.SummarizeAsync(body, uiLanguage, summaryMode, onDelta, token));
-        if (response != null)
-        {
-            SummaryPage.DisplaySummary(response.Text);
-        }
+            (body, onDelta, token) => backendClient.SummarizeAsync(body, uiLanguage, summaryMode, onDelta, token),
+            SummaryPage.DisplaySummary);
     }
 
-    private async void CheckEmailSecurityButton_Click(object sender, RoutedEventArgs e)
+    private void CheckEmailSecurityButton_Click(object sender, RoutedEventArgs e)
     {
-        string body = GetSelectedMail()?.Body;
-        if (body == null)
-        {
-            return;
-        }
-
-        BackendAiTextResponse response = await RunAiAsync(
+        RunOnSelectedMail(
             CheckEmailSecurityButton,
             SummaryPreview,
-            (onDelta, token) => backendClient.SecurityCheckAsync(body, uiLanguage, onDelta, token));
-        if (response != null)
-        {
-            SummaryPage.DisplaySummary(response.Text);
-        }
+            (body, onDelta, token) => backendClient.SecurityCheckAsync(body, uiLanguage, onDelta, token),
+            SummaryPage.DisplaySummary);
     }
 
-    private async void TranslateButton_Click(object sender, RoutedEventArgs e)
+    private void TranslateButton_Click(object sender, RoutedEventArgs e)
+    {
+        RunOnSelectedMail(
+            TranslateButton,
+            TranslatePreview,
+            (body, onDelta, token) => backendClient.TranslateAsync(body, uiLanguage, onDelta, token),
+            text => SetText(TranslatePreview, text));
+    }
+
+    /// <summary>
+    /// Runs the AI call on the selected mail's body; without a selected mail nothing is sent.
+    /// </summary>
+    private async void RunOnSelectedMail(
+        Button button,
+        RichTextBox preview,
+        Func<string, Action<string>, CancellationToken, Task<BackendAiTextResponse>> call,
+        Action<string> showResult)
     {
         string body = GetSelectedMail()?.Body;
         if (body == null)
@@ -269,13 +267,10 @@ public partial class MyWpfControl : UserControl, IDisposable
             return;
         }
 
-        BackendAiTextResponse response = await RunAiAsync(
-            TranslateButton,
-            TranslatePreview,
-            (onDelta, token) => backendClient.TranslateAsync(body, uiLanguage, onDelta, token));
+        BackendAiTextResponse response = await RunAiAsync(button, preview, (onDelta, token) => call(body, onDelta, token));
         if (response != null)
         {
-            SetText(TranslatePreview, response.Text);
+            showResult(response.Text);
         }
     }
 
