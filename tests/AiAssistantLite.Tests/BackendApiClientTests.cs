@@ -118,7 +118,7 @@ namespace AiAssistantLite.Tests
         public async Task StartupDiagnosticsAreUploadedWithTheStoredDeviceSession()
         {
             await SignInAsync("zofia@firma.example");
-            StartupDiagnostics.LogEvent("Tests_Upload");
+            StartupDiagnostics.LogEvent("Backend_Upload_Test");
             SpinWait.SpinUntil(() => StartupDiagnostics.ReadRecentRecords(200).Count > 0, TimeSpan.FromSeconds(10));
 
             await StartupDiagnosticsBackgroundUploader.UploadAsync("1.0.0-upload", CancellationToken.None);
