@@ -33,7 +33,7 @@ namespace AiAssistantLite.Tests
             Assert.Equal("invalid_code", refused.ErrorCode);
 
             BackendLicenseStatus license = await client.VerifyEmailCodeAndSynchronizeAsync(
-                email, challenge.ChallengeId, backend.WaitForCode(email), AppVersion, null, CancellationToken.None);
+                email, challenge.ChallengeId, backend.WaitForCode(challenge), AppVersion, null, CancellationToken.None);
             Assert.Equal("inactive", license.Status);
             Assert.Equal(BackendAuthenticationMethod.EmailDevice, client.GetAuthenticationMethod());
 
@@ -133,7 +133,7 @@ namespace AiAssistantLite.Tests
             await client.VerifyEmailCodeAndSynchronizeAsync(
                 email,
                 challenge.ChallengeId,
-                backend.WaitForCode(email),
+                backend.WaitForCode(challenge),
                 AppVersion,
                 new List<StartupDiagnostics.StartupDiagnosticRecord>(),
                 CancellationToken.None);

@@ -55,11 +55,11 @@ namespace AiAssistantLite.Tests
         internal string UpdatesDirectory { get; private set; }
 
         /// <summary>
-        /// The e-mail code that the stand-in printed last for this address.
+        /// The e-mail code that the stand-in printed for this challenge.
         /// </summary>
-        internal string WaitForCode(string email)
+        internal string WaitForCode(BackendEmailChallengeResponse challenge)
         {
-            return WaitForOutput(@"^Kod weryfikacyjny dla " + Regex.Escape(email) + @": (\d{6}) ");
+            return WaitForOutput(@"^Kod weryfikacyjny dla .+: (\d{6}) \(wyzwanie " + challenge.ChallengeId + @"\)$");
         }
 
         internal string WaitForOutput(string pattern)
