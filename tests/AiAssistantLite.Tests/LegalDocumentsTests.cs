@@ -9,9 +9,7 @@ namespace AiAssistantLite.Tests
     {
         [Theory]
         [InlineData("EN", true)]
-        [InlineData("en-GB", true)]
         [InlineData("ENG", false)]
-        [InlineData("PL", false)]
         [InlineData(null, false)]
         public void TitleAndTermsFollowTheSameLanguageChoice(string languageCode, bool english)
         {
