@@ -4,7 +4,14 @@
 // - the e-mail code is printed on this console instead of being mailed;
 // - the licence server always refuses (inactive, no plan) and every promotional code is refused;
 // - checkout answers unpaid (licenseStatus pending);
-// - AI answers are computed from the request and streamed word by word.
+// - AI answers are computed from the request and streamed word by word;
+// - a Microsoft access token of the sign-in stand-in below (API scope) is refused with
+//   identity_not_linked until api/identity/link/microsoft links its account, then taken like a
+//   device token.
+// It also stands for Microsoft's sign-in service at login.microsoftonline.com, which MSAL talks to
+// unchanged (instance discovery, authorize and token, under common/ or the account's tenant). It
+// shows no page: it signs in at once as the login_hint, else as the machine's user at the address
+// that the stand-in Outlook gives as its current user.
 // Options: --urls (default https://127.0.0.1:443), --updates DIR (files served under download/).
 using System.Collections.Concurrent;
 using System.Net;
@@ -28,19 +35,47 @@ var app = builder.Build();
 var challenges = new ConcurrentDictionary<string, Challenge>();
 var sessions = new ConcurrentDictionary<string, string>();
 string clientId = Guid.NewGuid().ToString();
+const string ApiScope = "api://aiassistantlite.example/access_as_user";
+const string GraphScope = "User.Read";
+string tenantId = Guid.NewGuid().ToString();
+var authorizationCodes = new ConcurrentDictionary<string, MicrosoftGrant>();
+var refreshTokens = new ConcurrentDictionary<string, MicrosoftGrant>();
+var microsoftTokens = new ConcurrentDictionary<string, MicrosoftGrant>();
+var linkedAccounts = new ConcurrentDictionary<string, bool>();
 
 IResult Error(int status, string error, string message) =>
     Results.Json(new { error, message }, statusCode: status);
 
-// The e-mail of the device session behind the request's bearer token, or null.
-string SessionEmail(HttpRequest request)
+static string BearerToken(HttpRequest request)
 {
     string header = request.Headers.Authorization.ToString();
-    return header.StartsWith("Bearer ", StringComparison.Ordinal) &&
-        sessions.TryGetValue(header.Substring(7).Trim(), out string email) ? email : null;
+    return header.StartsWith("Bearer ", StringComparison.Ordinal) ? header.Substring(7).Trim() : string.Empty;
 }
 
+// The e-mail of the device session behind the request's bearer token, or null.
+string SessionEmail(HttpRequest request) =>
+    sessions.TryGetValue(BearerToken(request), out string email) ? email : null;
+
 IResult Unauthorized() => Error(401, "unauthorized", "Sesja urządzenia jest nieznana lub wygasła.");
+
+// Null when the bearer token is a device session or the API token of a linked Microsoft account;
+// else the answer that refuses it.
+IResult Refusal(HttpRequest request)
+{
+    if (SessionEmail(request) != null)
+    {
+        return null;
+    }
+
+    if (!microsoftTokens.TryGetValue(BearerToken(request), out MicrosoftGrant grant) || !grant.Scopes.Contains(ApiScope))
+    {
+        return Unauthorized();
+    }
+
+    return linkedAccounts.ContainsKey(grant.ObjectId)
+        ? null
+        : Error(403, "identity_not_linked", "Konto Microsoft nie jest powiązane z kontem AiAssistant Lite.");
+}
 
 object IssueDeviceToken(string email)
 {
@@ -53,8 +88,8 @@ app.MapGet("/api/auth/config", () => new
 {
     authority = "https://login.microsoftonline.com/common",
     clientId,
-    scope = "api://aiassistantlite.example/access_as_user",
-    graphScope = "User.Read",
+    scope = ApiScope,
+    graphScope = GraphScope,
     emailAuthenticationEnabled = true
 });
 
@@ -111,24 +146,45 @@ app.MapPost("/api/auth/email/logout", (HttpRequest request) =>
     return Results.NoContent();
 });
 
-app.MapPost("/api/identity/link/microsoft", (HttpRequest request) =>
-    SessionEmail(request) == null ? Unauthorized() : Results.NoContent());
+// Links the account of the API token in the bearer when the body's token is a Graph token of the
+// same account.
+app.MapPost("/api/identity/link/microsoft", (HttpRequest request, LinkRequest body) =>
+{
+    if (!microsoftTokens.TryGetValue(BearerToken(request), out MicrosoftGrant grant) || !grant.Scopes.Contains(ApiScope))
+    {
+        return Error(401, "unauthorized", "Token Microsoft jest nieznany lub wygasł.");
+    }
+
+    if (body?.AccessToken == null ||
+        !microsoftTokens.TryGetValue(body.AccessToken, out MicrosoftGrant graphGrant) ||
+        !graphGrant.Scopes.Contains(GraphScope))
+    {
+        return Error(400, "graph_token_invalid", "Token Microsoft Graph jest nieprawidłowy.");
+    }
+
+    if (graphGrant.ObjectId != grant.ObjectId)
+    {
+        return Error(400, "identity_mismatch", "Tokeny należą do różnych kont Microsoft.");
+    }
+
+    linkedAccounts[grant.ObjectId] = true;
+    Console.WriteLine($"Powiązano konto Microsoft: {grant.Email}");
+    return Results.NoContent();
+});
 
 app.MapGet("/api/license/status", (HttpRequest request) =>
-    SessionEmail(request) == null
-        ? Unauthorized()
-        : Results.Json(new { status = "inactive", licensePlan = (string)null, validUntil = (DateTime?)null, promoCodeEligible = true }));
+    Refusal(request) ??
+        Results.Json(new { status = "inactive", licensePlan = (string)null, validUntil = (DateTime?)null, promoCodeEligible = true }));
 
 app.MapPost("/api/license/promotional-code", (HttpRequest request) =>
-    SessionEmail(request) == null
-        ? Unauthorized()
-        : Error(400, "promotional_code_invalid", "Kod promocyjny jest nieprawidłowy lub nieaktywny."));
+    Refusal(request) ??
+        Error(400, "promotional_code_invalid", "Kod promocyjny jest nieprawidłowy lub nieaktywny."));
 
 app.MapPost("/api/billing/paddle/checkout", (HttpRequest request) =>
 {
-    if (SessionEmail(request) == null)
+    if (Refusal(request) is IResult refusal)
     {
-        return Unauthorized();
+        return refusal;
     }
 
     string checkoutId = Guid.NewGuid().ToString("N");
@@ -143,9 +199,9 @@ app.MapPost("/api/billing/paddle/checkout", (HttpRequest request) =>
 
 app.MapPut("/api/client/state", (HttpRequest request, ClientRequest body) =>
 {
-    if (SessionEmail(request) == null)
+    if (Refusal(request) is IResult refusal)
     {
-        return Unauthorized();
+        return refusal;
     }
 
     Console.WriteLine($"Stan klienta: wersja {body.AppVersion}");
@@ -154,9 +210,9 @@ app.MapPut("/api/client/state", (HttpRequest request, ClientRequest body) =>
 
 app.MapPost("/api/client/startup-diagnostics", (HttpRequest request, ClientRequest body) =>
 {
-    if (SessionEmail(request) == null)
+    if (Refusal(request) is IResult refusal)
     {
-        return Unauthorized();
+        return refusal;
     }
 
     Console.WriteLine($"Diagnostyka startu: wersja {body.AppVersion}, rekordów {body.Records?.Count ?? 0}");
@@ -165,9 +221,9 @@ app.MapPost("/api/client/startup-diagnostics", (HttpRequest request, ClientReque
 
 app.MapPost("/api/ai/{operation}", async (string operation, HttpContext context) =>
 {
-    if (SessionEmail(context.Request) == null)
+    if (Refusal(context.Request) is IResult refusal)
     {
-        await Unauthorized().ExecuteAsync(context);
+        await refusal.ExecuteAsync(context);
         return;
     }
 
@@ -204,6 +260,88 @@ app.MapPost("/api/ai/{operation}", async (string operation, HttpContext context)
     await context.Response.WriteAsync("event: completed\ndata: " + JsonSerializer.Serialize(completed) + "\n\n");
 });
 
+// Microsoft's sign-in service, as MSAL asks it for the authority https://login.microsoftonline.com/common
+// and, once an account is known, for the account's tenant.
+app.MapGet("/common/discovery/instance", () => Results.Json(new Dictionary<string, object>
+{
+    ["tenant_discovery_endpoint"] = "https://login.microsoftonline.com/common/v2.0/.well-known/openid-configuration",
+    ["api-version"] = "1.1",
+    ["metadata"] = new[]
+    {
+        new
+        {
+            preferred_network = "login.microsoftonline.com",
+            preferred_cache = "login.windows.net",
+            aliases = new[] { "login.microsoftonline.com", "login.windows.net", "login.microsoft.com", "sts.windows.net" }
+        }
+    }
+}));
+
+// Signs in at once and sends the browser back to MSAL's loopback listener with a code.
+app.MapGet("/{tenant}/oauth2/v2.0/authorize", (HttpRequest request) =>
+{
+    string redirectUri = request.Query["redirect_uri"];
+    if (!Uri.TryCreate(redirectUri, UriKind.Absolute, out _))
+    {
+        return Results.BadRequest("redirect_uri");
+    }
+
+    string loginHint = request.Query["login_hint"];
+    string email = string.IsNullOrWhiteSpace(loginHint)
+        ? Environment.UserName + "@" + Environment.MachineName + ".example"
+        : loginHint.Trim();
+    string code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    authorizationCodes[code] = MicrosoftGrant.For(email, request.Query["scope"]);
+    Console.WriteLine($"Logowanie Microsoft: {email}");
+    return Results.Redirect(redirectUri + "?code=" + code + "&state=" + Uri.EscapeDataString(request.Query["state"].ToString()));
+});
+
+app.MapPost("/{tenant}/oauth2/v2.0/token", async (HttpRequest request) =>
+{
+    IFormCollection form = await request.ReadFormAsync();
+    string grantType = form["grant_type"];
+    MicrosoftGrant grant = null;
+    bool known = grantType == "authorization_code"
+        ? authorizationCodes.TryRemove(form["code"].ToString(), out grant)
+        : grantType == "refresh_token" && refreshTokens.TryGetValue(form["refresh_token"].ToString(), out grant);
+    if (!known)
+    {
+        return Results.Json(new { error = "invalid_grant", error_description = "The code or refresh token is unknown." }, statusCode: 400);
+    }
+
+    string scope = form["scope"];
+    string accessToken = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+    string refreshToken = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+    microsoftTokens[accessToken] = MicrosoftGrant.For(grant.Email, scope);
+    refreshTokens[refreshToken] = grant;
+    long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    var idToken = new
+    {
+        aud = form["client_id"].ToString(),
+        iss = $"https://login.microsoftonline.com/{tenantId}/v2.0",
+        iat = now,
+        nbf = now,
+        exp = now + 3600,
+        name = Environment.UserName,
+        oid = grant.ObjectId,
+        preferred_username = grant.Email,
+        sub = grant.ObjectId,
+        tid = tenantId,
+        ver = "2.0"
+    };
+    return Results.Json(new
+    {
+        token_type = "Bearer",
+        scope,
+        expires_in = 3600,
+        ext_expires_in = 3600,
+        access_token = accessToken,
+        refresh_token = refreshToken,
+        id_token = Base64Url(new { alg = "none", typ = "JWT" }) + "." + Base64Url(idToken) + ".",
+        client_info = Base64Url(new { uid = grant.ObjectId, utid = tenantId })
+    });
+});
+
 app.MapGet("/download/{file}", (string file) =>
 {
     string path = updatesDirectory == null ? null : Path.Combine(updatesDirectory, Path.GetFileName(file));
@@ -213,6 +351,9 @@ app.MapGet("/download/{file}", (string file) =>
 });
 
 app.Run();
+
+static string Base64Url(object value) =>
+    Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(value)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
 static long CountWords(string text) =>
     string.IsNullOrWhiteSpace(text) ? 0 : text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
@@ -254,6 +395,7 @@ static X509Certificate2 LoadOrCreateCertificate(string directory)
         var request = new CertificateRequest("CN=aiassistantlite.example", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var names = new SubjectAlternativeNameBuilder();
         names.AddDnsName("aiassistantlite.example");
+        names.AddDnsName("login.microsoftonline.com");
         names.AddDnsName("localhost");
         names.AddIpAddress(IPAddress.Loopback);
         request.CertificateExtensions.Add(names.Build());
@@ -271,6 +413,18 @@ static X509Certificate2 LoadOrCreateCertificate(string directory)
 internal sealed record Challenge(string Email, string Code, DateTime ExpiresAt);
 
 internal sealed record EmailRequest(string Email, string ChallengeId, string Code, string AppVersion);
+
+internal sealed record LinkRequest(string AccessToken);
+
+// A Microsoft account that signed in, with the scopes of a code or token; the object id follows
+// from the address, so the same account keeps it.
+internal sealed record MicrosoftGrant(string Email, string ObjectId, string[] Scopes)
+{
+    internal static MicrosoftGrant For(string email, string scope) => new(
+        email,
+        new Guid(MD5.HashData(System.Text.Encoding.UTF8.GetBytes(email.ToLowerInvariant()))).ToString(),
+        (scope ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries));
+}
 
 internal sealed record ClientRequest(string AppVersion, List<JsonElement> Records);
 

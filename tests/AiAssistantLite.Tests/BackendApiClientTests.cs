@@ -126,6 +126,27 @@ namespace AiAssistantLite.Tests
             backend.WaitForOutput(@"^Diagnostyka startu: wersja 1\.0\.0-upload, rekordów [1-9]");
         }
 
+        [Fact]
+        public async Task MicrosoftSignInLinksTheIdentityAndLaterCallsTakeTheSilentToken()
+        {
+            using (new SignInHostTunnel())
+            {
+                BackendApiClient client = BackendApiClient.CreateFromConfiguration();
+                BackendLicenseStatus license = await client.AuthenticateAndSynchronizeAsync(
+                    "1.0.0-microsoft",
+                    new[] { new StartupDiagnostics.StartupDiagnosticRecord(DateTime.UtcNow, "Microsoft_SignIn_Test", null, null, null, null) },
+                    CancellationToken.None);
+
+                Assert.Equal("inactive", license.Status);
+                Assert.Equal(BackendAuthenticationMethod.Microsoft, client.GetAuthenticationMethod());
+                backend.WaitForOutput(@"^Powiązano konto Microsoft: ");
+                backend.WaitForOutput(@"^Diagnostyka startu: wersja 1\.0\.0-microsoft, rekordów 1");
+                Assert.Equal("inactive", (await client.SynchronizeWithStoredSessionAsync(AppVersion, null, CancellationToken.None)).Status);
+                BackendAiTextResponse translated = await client.TranslateAsync("Dzień dobry.", "ENG", null, CancellationToken.None);
+                Assert.Equal("Tłumaczenie (ENG):\nDzień dobry.", translated.Text);
+            }
+        }
+
         private async Task<BackendApiClient> SignInAsync(string email)
         {
             BackendApiClient client = BackendApiClient.CreateFromConfiguration();
