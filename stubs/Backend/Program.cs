@@ -56,6 +56,10 @@ static string BearerToken(HttpRequest request)
 string SessionEmail(HttpRequest request) =>
     sessions.TryGetValue(BearerToken(request), out string email) ? email : null;
 
+// The Microsoft account behind the request's bearer token when it is an API token, or null.
+MicrosoftGrant ApiGrant(HttpRequest request) =>
+    microsoftTokens.TryGetValue(BearerToken(request), out MicrosoftGrant grant) && grant.Scopes.Contains(ApiScope) ? grant : null;
+
 IResult Unauthorized() => Error(401, "unauthorized", "Sesja urządzenia jest nieznana lub wygasła.");
 
 // Null when the bearer token is a device session or the API token of a linked Microsoft account;
@@ -67,7 +71,8 @@ IResult Refusal(HttpRequest request)
         return null;
     }
 
-    if (!microsoftTokens.TryGetValue(BearerToken(request), out MicrosoftGrant grant) || !grant.Scopes.Contains(ApiScope))
+    MicrosoftGrant grant = ApiGrant(request);
+    if (grant == null)
     {
         return Unauthorized();
     }
@@ -131,7 +136,7 @@ app.MapPost("/api/auth/email/refresh", (HttpRequest request) =>
         return Unauthorized();
     }
 
-    sessions.TryRemove(request.Headers.Authorization.ToString().Substring(7).Trim(), out _);
+    sessions.TryRemove(BearerToken(request), out _);
     return Results.Json(IssueDeviceToken(email));
 });
 
@@ -142,7 +147,7 @@ app.MapPost("/api/auth/email/logout", (HttpRequest request) =>
         return Unauthorized();
     }
 
-    sessions.TryRemove(request.Headers.Authorization.ToString().Substring(7).Trim(), out _);
+    sessions.TryRemove(BearerToken(request), out _);
     return Results.NoContent();
 });
 
@@ -150,7 +155,8 @@ app.MapPost("/api/auth/email/logout", (HttpRequest request) =>
 // same account.
 app.MapPost("/api/identity/link/microsoft", (HttpRequest request, LinkRequest body) =>
 {
-    if (!microsoftTokens.TryGetValue(BearerToken(request), out MicrosoftGrant grant) || !grant.Scopes.Contains(ApiScope))
+    MicrosoftGrant grant = ApiGrant(request);
+    if (grant == null)
     {
         return Error(401, "unauthorized", "Token Microsoft jest nieznany lub wygasł.");
     }
