@@ -571,7 +571,7 @@ namespace AiAssistantLite
 
         /// <summary>
         /// Probe order is the assembly's Location and CodeBase folders (these differ under shadow
-        /// copying), the AppDomain base, the current directory, add-in registry entries, and then
+        /// copying), the AppDomain base, add-in registry entries, and then
         /// fixed install folders. AddDirectory deduplicates, so the earliest occurrence keeps its
         /// priority.
         /// </summary>
@@ -583,7 +583,6 @@ namespace AiAssistantLite
             AddDirectory(installDirectories, Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             AddDirectory(installDirectories, GetDirectoryFromCodeBase(Assembly.GetExecutingAssembly()));
             AddDirectory(installDirectories, AppDomain.CurrentDomain.BaseDirectory);
-            AddDirectory(installDirectories, Environment.CurrentDirectory);
 
             foreach (string registryDirectory in GetInstallDirectoriesFromOutlookRegistry())
             {

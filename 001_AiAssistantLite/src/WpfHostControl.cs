@@ -713,7 +713,6 @@ namespace AiAssistantLite
             // a second candidate.
             AddDirectory(directories, GetDirectoryFromCodeBase(typeof(WpfHostControl).Assembly));
             AddDirectory(directories, AppDomain.CurrentDomain.BaseDirectory);
-            AddDirectory(directories, Environment.CurrentDirectory);
             foreach (string installDirectory in GetInstallDirectoriesFromOutlookRegistry())
             {
                 AddDirectory(directories, installDirectory);
