@@ -243,6 +243,7 @@ namespace AiAssistantLite
             {
                 licenseResponse.Dispose();
                 deviceTokenStore.Clear();
+                lastAuthenticationMethod = BackendAuthenticationMethod.None;
                 throw new BackendApiException(
                     "Sesja urządzenia wygasła. Potwierdź ponownie adres e-mail.",
                     HttpStatusCode.Unauthorized,
@@ -792,6 +793,7 @@ namespace AiAssistantLite
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     deviceTokenStore.Clear();
+                    lastAuthenticationMethod = BackendAuthenticationMethod.None;
                     return null;
                 }
 
@@ -1146,14 +1148,22 @@ namespace AiAssistantLite
         }
 
         /// <summary>
-        /// Reads the whole body; a body that is not JSON makes deserialization throw. Callers check
-        /// this only on 403, after ruling out device 401s.
+        /// Reads the whole body; a body that is not JSON has no error code, so the caller's
+        /// EnsureSuccessAsync reports it. Callers check this only on 403, after ruling out device
+        /// 401s.
         /// </summary>
         private static async Task<bool> HasErrorCodeAsync(HttpResponseMessage response, string expectedCode)
         {
             var json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            var error = JsonConvert.DeserializeObject<BackendErrorResponse>(json);
-            return string.Equals(error?.Error, expectedCode, StringComparison.Ordinal);
+            try
+            {
+                var error = JsonConvert.DeserializeObject<BackendErrorResponse>(json);
+                return string.Equals(error?.Error, expectedCode, StringComparison.Ordinal);
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
