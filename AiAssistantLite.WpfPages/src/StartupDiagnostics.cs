@@ -357,9 +357,9 @@ namespace AiAssistantLite
             {
                 byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(value ?? string.Empty));
                 StringBuilder builder = new StringBuilder(hash.Length * 2);
-                foreach (byte value8 in hash)
+                foreach (byte hashByte in hash)
                 {
-                    builder.Append(value8.ToString("x2", CultureInfo.InvariantCulture));
+                    builder.Append(hashByte.ToString("x2", CultureInfo.InvariantCulture));
                 }
 
                 return builder.ToString();

@@ -908,10 +908,10 @@ namespace AiAssistantLite
                 }
 
                 string value = Environment.ExpandEnvironmentVariables(manifest.Trim());
-                int manifestMarkerIndex = value.IndexOf('|');
-                if (manifestMarkerIndex >= 0)
+                int pipeIndex = value.IndexOf('|');
+                if (pipeIndex >= 0)
                 {
-                    value = value.Substring(0, manifestMarkerIndex);
+                    value = value.Substring(0, pipeIndex);
                 }
 
                 Uri uri;
