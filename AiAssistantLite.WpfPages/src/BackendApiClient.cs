@@ -926,7 +926,7 @@ namespace AiAssistantLite
                     logLineHash = record.LogLineHash
                 })
                 .ToArray();
-            using (var content = CreateJsonContent(new { appVersion, records = records }))
+            using (var content = CreateJsonContent(new { appVersion, records }))
             using (
                 var response = await SendAuthorizedAsync(
                         HttpMethod.Post,

@@ -152,13 +152,7 @@ namespace AiAssistantLite
             // version has caught up.
             if (!ignoreRecentCheck && ShouldSkipDueToRecentCheck(TimeSpan.FromHours(12)))
             {
-                UpdateInfo cached = TryReadPendingUpdate();
-                if (cached != null)
-                {
-                    return cached;
-                }
-
-                return null;
+                return TryReadPendingUpdate();
             }
 
             HttpClient http = null;

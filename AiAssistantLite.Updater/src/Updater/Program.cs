@@ -171,8 +171,7 @@ namespace AiAssistantLite.Updater
                 // again before installing.
                 statusForm.Hide();
                 Log(logPath, "Showing license terms.");
-                bool accepted = ShowLicenseAcceptanceDialog(manifest);
-                if (!accepted)
+                if (!ShowLicenseAcceptanceDialog(manifest))
                 {
                     Log(logPath, "User did not accept license terms.");
                     ShowFailure(logPath, "Aktualizacja została przerwana. Instalacja nowej wersji wymaga zaakceptowania warunków licencji.");

@@ -128,7 +128,7 @@ namespace AiAssistantLite.Updater
                     }
                     ids.Append(remainingProcess.Id);
                 }
-                log("Timed out waiting for Outlook. RemainingProcessIds=" + (ids == null ? null : ids.ToString()));
+                log("Timed out waiting for Outlook. RemainingProcessIds=" + ids);
             }
             finally
             {
