@@ -1,4 +1,3 @@
-using AiAssistantLite.WpfPages.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Text;
 namespace AiAssistantLite.WpfPages.Models
 {
 
-    // Small adapter to be used by callers until you update UI callers to the new model.
+    // Small adapter from the Responses API model to the chat completions model that callers read.
     public static class ResponsesApiAdapter
     {
 
@@ -49,8 +48,7 @@ namespace AiAssistantLite.WpfPages.Models
             return sb.ToString();
         }
 
-        // Convert Responses API object into your existing chat completions model
-        // so the rest of your code doesn't have to change immediately.
+        // Convert Responses API object into the chat completions model.
         public static OpenAIResponse ToLegacyChatCompletionsResponse(ResponsesApiResponse resp)
         {
             if (resp == null) throw new ArgumentNullException(nameof(resp));
@@ -64,7 +62,7 @@ namespace AiAssistantLite.WpfPages.Models
             var text = ExtractOutputText(resp);
 
             // Build a pseudo chat completion
-            var legacy = new OpenAIResponse
+            return new OpenAIResponse
             {
                 id = resp.Id,
                 @object = resp.Object,
@@ -94,8 +92,6 @@ namespace AiAssistantLite.WpfPages.Models
                     total_tokens      = resp.Usage?.TotalTokens
                 }
             };
-
-            return legacy;
         }
     }
 }
